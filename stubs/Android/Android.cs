@@ -23,7 +23,7 @@ namespace Android.App
 
     public class Activity : Content.Context
     {
-        public Content.PM.ScreenOrientation RequestedOrientation { get; set; }
+        public Content.PM.ScreenOrientation RequestedOrientation { get; set; } = Content.PM.ScreenOrientation.Unspecified;
         protected virtual void OnCreate(OS.Bundle savedInstanceState) => Application.Context = this;
         public virtual void OnBackPressed() { }
     }

@@ -28,6 +28,7 @@ namespace Phone
         /// <summary>The app's data folder is dataFolder: .NET takes LocalApplicationData from XDG_DATA_HOME.</summary>
         public Phone(string dataFolder)
         {
+            System.IO.Directory.CreateDirectory(dataFolder);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataFolder);
             var started = new ManualResetEventSlim();
             var thread = new Thread(() =>
