@@ -28,7 +28,8 @@ namespace Helper
 
         internal static Task<ContentResult> GetLicense(CancellationToken token, string controllerName, string actionName, string id, string sysinfo, string machineId, int ProductId)
         {
-            var url = $"{BaseUrl}/{Uri.EscapeDataString(controllerName)}/{Uri.EscapeDataString(actionName)}/{Uri.EscapeDataString(id)}" +
+            // An empty entry gives a null id; escaped as empty, the server refuses it.
+            var url = $"{BaseUrl}/{Uri.EscapeDataString(controllerName)}/{Uri.EscapeDataString(actionName)}/{Uri.EscapeDataString(id ?? "")}" +
                       $"?sysinfo={Uri.EscapeDataString(sysinfo)}&machineId={Uri.EscapeDataString(machineId)}&ProductId={ProductId}";
             return GetJson<ContentResult>(token, url);
         }
