@@ -29,9 +29,10 @@ namespace XamarinFormsApp.Tests
         /// <summary>Back to an empty main page: no serial stored, no lesson downloaded.</summary>
         public string Home()
         {
-            for (int i = 0; i < 10 && !(Phone.Screen().StartsWith("page: MainPage") && !Phone.Screen().Contains("popup:")); i++)
+            string screen;
+            for (int i = 0; i < 10 && !((screen = Phone.Screen()).StartsWith("page: MainPage") && !screen.Contains("popup:")); i++)
             {
-                if (Phone.Screen().Contains("popup: AlertPopup"))
+                if (screen.Contains("popup: AlertPopup"))
                     Tap("تایید");
                 else
                     Phone.Do("back");
