@@ -116,6 +116,7 @@ namespace XamarinFormsApp.Tests
             phone.Wait("time 2 s");
             Assert.True(File.Exists(Lesson("901e30cfb78a4eb58dd07edab523ab2d")));
             Assert.StartsWith("page: PageViewCourse, orientation: Portrait", phone.Do("back"));
+            using (File.Open(Lesson("901e30cfb78a4eb58dd07edab523ab2d"), FileMode.Open, FileAccess.Read, FileShare.None)) { }
 
             app.Tap("درس اول: نور");
             while (!(screen = phone.Screen()).Contains("player: Playing"))

@@ -48,6 +48,15 @@ namespace XamarinFormsApp.Tests
         }
 
         [Fact]
+        public void Courses_KeepTheUserLessonData()
+        {
+            var json = "{\"courses\":[{\"Name\":\"photography\",\"UserData\":{\"lessons\":[{\"id\":\"1\",\"data\":[{\"Key\":\"seen\",\"Value\":\"yes\"}]}]}}]}";
+            var lesson = global::Helper.Json.Deserialize<global::Modules.CoursesResult>(json).Courses[0].UserData.Lessons[0];
+            Assert.Equal("1", lesson.Id);
+            Assert.Equal("yes", lesson.Data["seen"]);
+        }
+
+        [Fact]
         public void GetContentHeader_ReadsTheHeaderAndReportsMissingAndBadFiles()
         {
             var good = global::Helper.Web.GetContentHeader(CancellationToken.None, AppFixture.Url + "/content/cook-1.cvf").Result;

@@ -6,6 +6,7 @@ using System.Runtime.Serialization;
 
 namespace Modules
 {
+    [DataContract(Name = "UserDataLesson")]
     public class UserDataLesson
     {
         [DataMember(Name = "id")]

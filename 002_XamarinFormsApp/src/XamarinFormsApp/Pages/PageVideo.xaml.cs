@@ -2,7 +2,7 @@
  * Plays an encrypted video full-screen in landscape. The constructor forces landscape and creates
  * one LibVLC instance. Each appearance derives a key and IV from the content's password, salt and
  * iteration count, opens the file through a decrypting stream and plays it. Leaving the page stops
- * playback and restores portrait.
+ * playback, releases the player and the file, and restores portrait.
  */
 using Modules;
 using System;
@@ -87,6 +87,11 @@ namespace XamarinFormsApp.Pages
         {
             // MediaPlayer is still null if setup failed before it was assigned.
             mediaPlayerElement.MediaPlayer?.Stop();
+            // Each appearance opens its own file, media and player, so leaving releases them.
+            mediaPlayerElement.MediaPlayer?.Dispose();
+            media?.Dispose();
+            streamM?.Dispose();
+            stream?.Dispose();
             DependencyService.Get<IOrientationService>().Portrait();
         }
     }
