@@ -28,7 +28,7 @@ namespace Helper
         private const char base64Character62 = '+';
         private const char base64UrlCharacter62 = '-';
         private const char base64Character63 = '/';
-        private const char _base64UrlCharacter63 = '_';
+        private const char base64UrlCharacter63 = '_';
         private const char base64PadCharacter = '=';
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace Helper
                 throw new ArgumentNullException(nameof (inArray));
             }
             string str = Convert.ToBase64String(inArray, 0, inArray.Length);
-            return str.Split(new char[] { base64PadCharacter })[0].Replace(base64Character62, base64UrlCharacter62).Replace(base64Character63, _base64UrlCharacter63);
+            return str.Split(new char[] { base64PadCharacter })[0].Replace(base64Character62, base64UrlCharacter62).Replace(base64Character63, base64UrlCharacter63);
         }
     }
 
@@ -101,15 +101,15 @@ namespace Helper
 
         /// <summary>
         /// Each ASCII digit is replaced by the Extended Arabic-Indic digit at the same index in
-        /// source, and other characters are left unchanged; a null text throws at Replace.
+        /// persianDigits, and other characters are left unchanged; a null text throws at Replace.
         /// </summary>
         internal static string ToPersianNumber(this string text)
         {
             string result = text;
-            string source = "۰۱۲۳۴۵۶۷۸۹";
-            string character = "0123456789";
-            for (int i = 0; i < character.Length; i++)
-                result = result.Replace(character[i], source[i]);
+            string persianDigits = "۰۱۲۳۴۵۶۷۸۹";
+            string digits = "0123456789";
+            for (int i = 0; i < digits.Length; i++)
+                result = result.Replace(digits[i], persianDigits[i]);
             return result;
         }
 
