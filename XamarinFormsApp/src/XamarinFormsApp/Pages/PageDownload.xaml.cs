@@ -56,7 +56,7 @@ namespace XamarinFormsApp.Pages
 
         private void DownloaderCompleted(bool cancelled, Exception exception)
         {
-            if (cancelled == true)
+            if (cancelled)
             {
                 Navigation.PopAsync();
                 return;

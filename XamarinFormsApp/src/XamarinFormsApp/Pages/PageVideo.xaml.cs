@@ -29,7 +29,7 @@ namespace XamarinFormsApp.Pages
         /// Static, so one LibVLC is created and reused by every instance of this page.
         /// </summary>
         static LibVLC libVLC;
-        private StreamMediaInput streamM;
+        private StreamMediaInput mediaInput;
 
         public PageVideo(string videoFileName, ContentResult contentResult)
         {
@@ -69,10 +69,9 @@ namespace XamarinFormsApp.Pages
                 byte[] header = new byte[48];
                 // Reads up to 48 bytes before the stream is handed to the player.
                 stream.Read(header, 0, header.Length);
-                string headerString = Encoding.ASCII.GetString(header);
 
-                streamM = new StreamMediaInput(stream);
-                media = new Media(libVLC, streamM);
+                mediaInput = new StreamMediaInput(stream);
+                media = new Media(libVLC, mediaInput);
 
                 mediaPlayerElement.MediaPlayer = new MediaPlayer(media);
                 mediaPlayerElement.MediaPlayer.Play();
@@ -90,7 +89,7 @@ namespace XamarinFormsApp.Pages
             // Each appearance opens its own file, media and player, so leaving releases them.
             mediaPlayerElement.MediaPlayer?.Dispose();
             media?.Dispose();
-            streamM?.Dispose();
+            mediaInput?.Dispose();
             stream?.Dispose();
             DependencyService.Get<IOrientationService>().Portrait();
         }
